@@ -6,6 +6,11 @@ using System.Windows.Forms;
 namespace SolvoRio.Online_Service.Webservice_Controller 
 {  
 /// <summary>
+/// Signature of all HttpDownAsyn events.
+/// </summary>
+public delegate void CommonDelegate(object sender, HttpEventArgs e);
+
+/// <summary>
 /// Payload for all download events. Only the fields for the event at hand are set: lengths and
 /// canResume on the response, ByteRecv on data, Response on web errors.
 /// </summary>
@@ -229,7 +234,18 @@ public class HttpDownAsyn
 			myRequestState.file = new FileStream(_fullfilename, md, FileAccess.Write, FileShare.None);
 			int StartPosition = (int)myRequestState.file.Length;
 			
-			IAsyncResult result = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
+			// Callers wait for the download on their own thread, a UI thread among them; without
+			// its synchronization context the request's callbacks are not queued behind that wait.
+			System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+			try
+			{
+				IAsyncResult result = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
+			}
+			finally
+			{
+				System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+			}
 
 		} 
 		catch (WebException webEx) 

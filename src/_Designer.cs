@@ -10,6 +10,95 @@ using System.Data.SqlTypes;
 
 /// <remarks/>
 [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+[System.Web.Services.WebServiceBindingAttribute(Name="ServiceSPSoap", Namespace="http://tempuri.org/")]
+[System.Xml.Serialization.XmlIncludeAttribute(typeof(MarshalByRefObject))]
+public partial class ServiceSP : System.Web.Services.Protocols.SoapHttpClientProtocol {
+    
+    /// <remarks/>
+    public ServiceSP() {
+        string urlSetting = System.Configuration.ConfigurationManager.AppSettings["ServiceSP"];
+        if ((urlSetting != null)) {
+            this.Url = urlSetting;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/GetSysDBDataInDataset", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool GetSysDBDataInDataset(ref System.Data.DataSet dsRecord, string SQLStatement, string TableName, ref string errmsg) {
+        object[] results = this.Invoke("GetSysDBDataInDataset", new object[] {
+                    dsRecord,
+                    SQLStatement,
+                    TableName,
+                    errmsg});
+        dsRecord = ((System.Data.DataSet)(results[1]));
+        errmsg = ((string)(results[2]));
+        return ((bool)(results[0]));
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/GetDataInDataset", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool GetDataInDataset(ref System.Data.DataSet dsRecord, string SQLStatement, SqlParameter[] Parameters, ref string errmsg) {
+        object[] results = this.Invoke("GetDataInDataset", new object[] {
+                    dsRecord,
+                    SQLStatement,
+                    Parameters,
+                    errmsg});
+        dsRecord = ((System.Data.DataSet)(results[1]));
+        errmsg = ((string)(results[2]));
+        return ((bool)(results[0]));
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/GetSysDBDataInXML", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool GetSysDBDataInXML(string SQLStatement, string TableName, ref string errmsg, string FileName) {
+        object[] results = this.Invoke("GetSysDBDataInXML", new object[] {
+                    SQLStatement,
+                    TableName,
+                    errmsg,
+                    FileName});
+        errmsg = ((string)(results[1]));
+        return ((bool)(results[0]));
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SaveSysDBDatafromXMLFilter", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool SaveSysDBDatafromXMLFilter(string FileName, ref string errmsg, string filter, bool sync) {
+        object[] results = this.Invoke("SaveSysDBDatafromXMLFilter", new object[] {
+                    FileName,
+                    errmsg,
+                    filter,
+                    sync});
+        errmsg = ((string)(results[1]));
+        return ((bool)(results[0]));
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/UpdateDownloadStatus", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool UpdateDownloadStatus(System.Data.DataTable DOWNLOADED, ref string errmsg, string filter) {
+        object[] results = this.Invoke("UpdateDownloadStatus", new object[] {
+                    DOWNLOADED,
+                    errmsg,
+                    filter});
+        errmsg = ((string)(results[1]));
+        return ((bool)(results[0]));
+    }
+    
+    /// <remarks/>
+    [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/UpdateDB", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+    public bool UpdateDB(string SQLStatement, ref string errmsg, string filter) {
+        object[] results = this.Invoke("UpdateDB", new object[] {
+                    SQLStatement,
+                    errmsg,
+                    filter});
+        errmsg = ((string)(results[1]));
+        return ((bool)(results[0]));
+    }
+}
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
 [System.SerializableAttribute()]
 [System.Diagnostics.DebuggerStepThroughAttribute()]
 [System.ComponentModel.DesignerCategoryAttribute("code")]
