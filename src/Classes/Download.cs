@@ -1357,7 +1357,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         internal void OnReciveHttpData(object sender, HttpEventArgs e)
         {
             //add to nTotal
-            nTotal += e.ByteRecv;
+            nTotal += (long)e.ByteRecv;
             double iii = ((double)nTotal) / ((double)nContentLen) * 100;
 
             int mypers = System.Convert.ToInt32(iii);
