@@ -1314,7 +1314,34 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         break;
 
                     case "XML":
-                        
+                        dX.Reset();
+                        dS.Reset();
+                        dsRecord.Reset();
+                        sTable = Table;
+
+                        SQLStatement = "SELECT * FROM " + Table + " " + Filter;
+
+                        lpass = websvr.GetSysDBDataInXML(SQLStatement, sTable, ref errmsg, sTable + ".XML");
+                        if (!lpass)
+                        {
+                            lpass = false;
+                        }
+                        else
+                        {
+                            DownloadState = false;
+                            DownloadDir = "XML";
+                            StartXMLHttpDownload(sTable + ".xml", URLXML);
+
+                            //check the download state to release the flag
+                            do
+                            {
+                                System.Threading.Thread.Sleep(1000);
+
+                            } while (DownloadState == false);
+                            System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                            dsRecord.ReadXml(sr);
+                            sr.Close();
+                        }
                         break;
                 }
             }

@@ -119,7 +119,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             lpass = false;
                         }
-                        lpass = true;
                         break;
                     default:
                         break;
