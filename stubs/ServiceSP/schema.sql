@@ -29,7 +29,7 @@ CREATE TABLE knowledgebase_info (kb_id varchar(20) PRIMARY KEY, kb_subject varch
     kb_type varchar(10), systemid varchar(20));
 CREATE TABLE knowledgebase (kb_key varchar(50) PRIMARY KEY, kb_id varchar(20));
 CREATE TABLE knowledgebase_type (kb_type varchar(10) PRIMARY KEY, description varchar(100));
-CREATE TABLE solution (solution_id varchar(20) PRIMARY KEY, kb_id varchar(20), solution text);
+CREATE TABLE solution (solution_id varchar(20) PRIMARY KEY, kb_id varchar(20), solution_text text);
 
 CREATE TABLE country (country_code varchar(10) PRIMARY KEY, country_name varchar(100));
 
