@@ -234,8 +234,8 @@ public class HttpDownAsyn
 			myRequestState.file = new FileStream(_fullfilename, md, FileAccess.Write, FileShare.None);
 			int StartPosition = (int)myRequestState.file.Length;
 			
-			// Callers wait for the download on their own thread, a UI thread among them; without
-			// its synchronization context the request's callbacks are not queued behind that wait.
+			// Download waits for the file on the calling thread, a UI thread too. Mono's request
+			// posts its callbacks to that thread's synchronization context, so it starts without one.
 			System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(null);
 			try
