@@ -11,11 +11,11 @@ folder=$(cd "$1" && pwd)
 shift
 port=8765
 uploads=$(mktemp -d)
-pids=()
+server=
 started_postgres=0
 
 cleanup() {
-    for pid in "${pids[@]}"; do kill "$pid" 2>/dev/null || true; done
+    [ -z "$server" ] || kill "$server" 2>/dev/null || true
     [ "$started_postgres" = 0 ] || service postgresql stop >/dev/null
     rm -rf "$uploads"
 }
@@ -39,14 +39,12 @@ done
 dotnet build -v q -nologo "$here/ServiceSP" >/dev/null
 dotnet "$here/ServiceSP/bin/Debug/net10.0/ServiceSP.dll" "$port" "$folder" "$uploads" \
     "Host=127.0.0.1;Username=servicesp;Password=servicesp;Database=servicesp;Options=-c DateStyle=ISO,MDY" &
-pids+=($!)
+server=$!
 for _ in $(seq 100); do (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.2; done
 
-if [ -z "${DISPLAY:-}" ]; then
-    Xvfb :99 -screen 0 1024x768x24 -nolisten tcp >/dev/null 2>&1 &
-    pids+=($!)
-    export DISPLAY=:99
-fi
-
 cd "$folder"
-MONO_IOMAP=all "$@"
+if [ -z "${DISPLAY:-}" ]; then
+    MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" "$@"
+else
+    MONO_IOMAP=all "$@"
+fi
