@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -47,9 +46,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             Assert.True(new Download().GetForumContent(ref dsAll, "Dataset", ref msg), msg);
             Assert.Equal(new[] { "X1", "X2" }, Host.Column(dsAll.Tables["TOPIC_CONTENT"], "CONTENT_ID"));
             GlobalParameter.UserID = "C001";
-            Assert.True(new Download().GetForumContent_Host(ref dsAll, "XML", ref msg), msg);
-            Assert.Equal(new[] { "T1", "T2" }, Host.Column(dsAll.Tables["MAIN_TOPIC"], "TOPIC_ID"));
-            Assert.Equal(new[] { "X1", "X2" }, Host.Column(dsAll.Tables["TOPIC_CONTENT"], "CONTENT_ID"));
+            foreach (string method in Methods)
+            {
+                DataSet dsHost = new DataSet();
+                Assert.True(new Download().GetForumContent_Host(ref dsHost, method, ref msg), msg);
+                Assert.Equal(new[] { "T1", "T2" }, Host.Column(dsHost.Tables["MAIN_TOPIC"], "TOPIC_ID"));
+                Assert.Equal(new[] { "X1", "X2" }, Host.Column(dsHost.Tables["TOPIC_CONTENT"], "CONTENT_ID"));
+            }
         }
 
         [Fact]
@@ -65,8 +68,8 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             {
                 foreach (string mode in new[] { "", "Host" })
                 {
-                    // The XML call copies the host's per-branch file in the program's folder.
-                    File.Delete("ISSUE_HEADER.xml");
+                    // The XML call copies the host's per-branch file in the program's folder, over
+                    // the copy of the call before.
                     DataSet dsRecord = new DataSet();
                     string errmsg = "";
                     Assert.True(new Download().GetIssueHeader(ref dsRecord, method, ref errmsg, mode), errmsg);
@@ -90,7 +93,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             Assert.Equal(new[] { "1", "3", "4" }, Host.Column(dsRecord.Tables[0], "ISSUEID"));
             Assert.True(new Download().GetIssueHeader_Summary(ref dsRecord, "Dataset", ref errmsg, ""), errmsg);
             Assert.Equal(new[] { "1", "4" }, Host.Column(dsRecord.Tables[0], "ISSUEID"));
-            File.Delete("ISSUE_HEADER.xml");
             Assert.True(new Download().GetIssueHeader_Summary(ref dsRecord, "XML", ref errmsg, ""), errmsg);
             Assert.Equal(new[] { "1", "4" }, Host.Column(dsRecord.Tables["ISSUE_HEADER"], "ISSUEID"));
         }

@@ -201,6 +201,27 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
     switch (Method)
             {
                 case "Dataset":
+                    dX.Reset();
+                    dS.Reset();
+                    dsRecord.Reset();
+                    sTable=Forum_TableName.Forum;
+
+                    SQLStatement = "SELECT * FROM " + Forum_TableName.Category + " ORDER by CATID";
+                    SQLStatement = SQLStatement + ";" + "SELECT * FROM " + Forum_TableName.Main_Topic;
+
+                    SQLStatement = SQLStatement + ";" + "SELECT *,(CONVERT(NVARCHAR(4000),TCONTENT) + '      - by ' + CREATED_BY + ' at ' + CONVERT(NVARCHAR(20),CREATED_DATE, 103)) AS DISP_CONTENT FROM " + Forum_TableName.Content;
+
+                    websvr.Timeout = -1;
+                    lpass =websvr.GetSysDBDataInDataset(ref dsRecord, SQLStatement, Forum_TableName.Forum, ref errmsg);
+                    if (!lpass)
+                    {
+                        lpass = false;
+                    }
+                    else
+                    {
+                        max_records = dsRecord.Tables[0].Rows.Count;
+                        y = 0;
+                    }
                     break;
                 case "XML":
                     dX.Reset();
@@ -327,7 +348,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         DownloadState = false;
                         DownloadDir = "XML";
                        
-                            System.IO.File.Copy(XML_file_name, sTable + ".xml");
+                            System.IO.File.Copy(XML_file_name, sTable + ".xml", true);
                        
                         StartXMLHttpDownload(sTable + ".xml", URLXML);
 
@@ -440,7 +461,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         DownloadState = false;
                         DownloadDir = "XML";
 
-                        System.IO.File.Copy(XML_file_name, sTable + ".xml");
+                        System.IO.File.Copy(XML_file_name, sTable + ".xml", true);
                        
                         StartXMLHttpDownload(sTable + ".xml", URLXML);
 
