@@ -118,8 +118,8 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
         }
 
         [Theory]
-        [InlineData("Printer", "All", "00", false, "KB1 KB2")]
-        [InlineData("Printer", "All", "00", true, "KB1")]
+        [InlineData("printer", "All", "00", false, "KB1 KB2")]
+        [InlineData("printer", "All", "00", true, "KB1")]
         [InlineData("Printer", "All", "02", false, "KB2")]
         [InlineData("Printer", "S1", "00", false, "KB1")]
         [InlineData("", "S2", "00", false, "KB2 KB3")]

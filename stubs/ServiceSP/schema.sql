@@ -8,6 +8,8 @@ CREATE FUNCTION convert(text, anyelement) RETURNS text LANGUAGE sql IMMUTABLE AS
 CREATE FUNCTION convert(text, timestamp, integer) RETURNS text LANGUAGE sql IMMUTABLE
     AS $$ SELECT CASE $3 WHEN 103 THEN to_char($2, 'DD/MM/YYYY') ELSE $2::text END $$;
 CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
+-- SQL Server's default collation compares text without regard to case: citext, where LIKE searches.
+CREATE EXTENSION citext;
 
 CREATE TABLE announcement (ann_id varchar(20) PRIMARY KEY, subject varchar(200), source varchar(20),
     ann_expired timestamp, last_updated timestamp);
@@ -25,7 +27,7 @@ CREATE TABLE issue_header (issueid integer PRIMARY KEY, acc_no varchar(20), subj
 CREATE TABLE issue_response (response_id varchar(20) PRIMARY KEY, issueid integer, acc_no varchar(20),
     response text);
 
-CREATE TABLE knowledgebase_info (kb_id varchar(20) PRIMARY KEY, kb_subject varchar(200), solution text,
+CREATE TABLE knowledgebase_info (kb_id varchar(20) PRIMARY KEY, kb_subject citext, solution citext,
     kb_type varchar(10), systemid varchar(20));
 CREATE TABLE knowledgebase (kb_key varchar(50) PRIMARY KEY, kb_id varchar(20));
 CREATE TABLE knowledgebase_type (kb_type varchar(10) PRIMARY KEY, description varchar(100));
