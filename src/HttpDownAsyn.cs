@@ -226,6 +226,9 @@ public class HttpDownAsyn
 			if (!(this.ProxyURL.Equals("")))
 				webRequest.Proxy = this.SetProxy(ProxyURL);
 
+			if (_endPos > 0)
+				webRequest.AddRange(_startPos, _endPos);
+
 			myRequestState = new RequestState();
 			myRequestState.request= webRequest; 
 			System.IO.FileMode md = FileMode.Create;
@@ -241,6 +244,7 @@ public class HttpDownAsyn
 			try
 			{
 				IAsyncResult result = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
+				System.Threading.ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new System.Threading.WaitOrTimerCallback(TimeoutCallback), webRequest, DefaultTimeout, true);
 			}
 			finally
 			{
@@ -289,6 +293,9 @@ public class HttpDownAsyn
 		{
 			RequestState state = (RequestState) asynchronousResult.AsyncState; 
 			HttpWebRequest request = state.request; 
+			// After an abort, Mono may call back only once StopDownload has let the request go:
+			// the download is over and nothing is left to end.
+			if (request == null) return;
 			state.response = (HttpWebResponse) 
 				request.EndGetResponse(asynchronousResult); 
 

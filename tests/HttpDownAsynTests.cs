@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using SolvoRio.Online_Service.Application_Setting.Web_Service;
 using Xunit;
@@ -47,6 +50,57 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             missing.StartDownload();
             Assert.True(failed.WaitOne(10000));
             Assert.Contains("404", error);
+        }
+
+        [Fact]
+        public void StartDownload_OfARange_WritesJustThoseBytes()
+        {
+            string content = string.Concat(Enumerable.Range(0, 1000).Select(i => i.ToString("000")));
+            File.WriteAllText("RANGE.XML", content);
+            string folder = Path.Combine(Path.GetTempPath(), "HttpDownAsynTests");
+            Directory.CreateDirectory(folder);
+
+            HttpDownAsyn http = new HttpDownAsyn();
+            http.URL = Para.GLEX_XMLURL + "/RANGE.XML";
+            http.DownloadPath = folder;
+            http.SetRange(1000, 1999);
+            HttpEventArgs response = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            http.OnReceiveHttpResponse += (sender, e) => response = e;
+            http.OnHttpDone += (sender, e) => done.Set();
+            http.OnHttpError += (sender, e) => done.Set();
+            http.StartDownload();
+            Assert.True(done.WaitOne(10000));
+            Assert.True(response.canResume);
+            Assert.Equal(3000, response.TotalContentLen);
+            Assert.Equal(content.Substring(1000, 1000), File.ReadAllText(Path.Combine(folder, "RANGE.XML.jdw")));
+        }
+
+        [Fact]
+        public void StartDownload_EndsAtTheTimeout_WhenNoResponseComes()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                HttpDownAsyn http = new HttpDownAsyn();
+                http.URL = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/SILENT.XML";
+                http.DownloadPath = Path.GetTempPath();
+                http.RequestTimeout = 1000;
+                ManualResetEvent timedOut = new ManualResetEvent(false);
+                http.OnHttpError += (sender, e) =>
+                {
+                    // As Download does on an error.
+                    http.StopDownload();
+                    if (e.SockMsg == "Time out waiting for response.") timedOut.Set();
+                };
+                http.StartDownload();
+                Assert.True(timedOut.WaitOne(10000));
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
     }
 }

@@ -55,7 +55,8 @@ void Handle(HttpListenerContext context)
     }
 }
 
-// GET of the XML folder; the host writes FORUM.XML where the client asks for FORUM.xml.
+// GET of the XML folder, or of the byte range it asks for; the host writes FORUM.XML where the
+// client asks for FORUM.xml.
 void ServeXmlFile(HttpListenerContext context)
 {
     string name = Path.GetFileName(Uri.UnescapeDataString(context.Request.Url.AbsolutePath));
@@ -68,6 +69,14 @@ void ServeXmlFile(HttpListenerContext context)
         return;
     }
     byte[] body = File.ReadAllBytes(path);
+    Match range = Regex.Match(context.Request.Headers["Range"] ?? "", @"^bytes=(\d+)-(\d+)$");
+    if (range.Success)
+    {
+        int from = int.Parse(range.Groups[1].Value), to = Math.Min(int.Parse(range.Groups[2].Value), body.Length - 1);
+        context.Response.StatusCode = 206;
+        context.Response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + body.Length);
+        body = body[from..(to + 1)];
+    }
     context.Response.ContentType = "text/xml";
     context.Response.ContentLength64 = body.Length;
     context.Response.OutputStream.Write(body);
