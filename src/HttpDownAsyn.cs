@@ -163,10 +163,11 @@ public class HttpDownAsyn
 		}
 		
 		// Example: directory @"C:\" and name "data.zip" give "C:\\data.zip.jdw", which the Replace
-		// below collapses to "C:\data.zip.jdw". The ".jdw" suffix is always appended.
+		// below collapses to "C:\data.zip.jdw"; the first character is left out of it, so that a
+		// network path keeps its leading "\\". The ".jdw" suffix is always appended.
 		_fullfilename = _downlaoddir + @"\"+this._filename + ".jdw";
 
-		_fullfilename = _fullfilename.Replace(@"\\",@"\");
+		_fullfilename = _fullfilename.Substring(0, 1) + _fullfilename.Substring(1).Replace(@"\\",@"\");
 	}
 
 	public void StopDownload()
@@ -256,7 +257,6 @@ public class HttpDownAsyn
 		{
 			HttpEventArgs e = new HttpEventArgs(webEx.Message  +"\n" + webEx.Status);
 			if (webRequest!=null) webRequest.Abort();
-			if (OnHttpError!=null) OnHttpError(this,e);
 
 			e.Response = webEx.Response;
 			if (OnHttpError!=null) OnHttpError(this,e);
@@ -347,8 +347,8 @@ public class HttpDownAsyn
 		{
 			HttpEventArgs e = new HttpEventArgs("RespCallback Exception raised!\n" + webEx.Message + "\n" + webEx.Status);
 			e.Response = webEx.Response;
+			StopDownload();
 			if (OnHttpError!=null) OnHttpError(this,e);
-	
 		}
 	} 
 
@@ -357,6 +357,8 @@ public class HttpDownAsyn
 		try 
 		{
 			RequestState state = (RequestState)asyncResult.AsyncState; 
+			// As in RespCallback: a read that ends after StopDownload has nothing left to do.
+			if (state.request == null) return;
 			Stream responseStream = state.streamResponse; 
 			int read = responseStream.EndRead( asyncResult );
 
@@ -390,8 +392,17 @@ public class HttpDownAsyn
 		{
 			HttpEventArgs e = new HttpEventArgs("RespCallback Exception raised!\n" + webEx.Message + "\n" + webEx.Status);
 			e.Response = webEx.Response;
+			StopDownload();
 			if ( OnHttpError != null) OnHttpError(this,e);
-	
+		}
+		catch (Exception Err)
+		{
+			// A file that can't be written (a full disk), or StopDownload closing the stream and
+			// the file while a read is under way; a stopped download ends quietly.
+			if (((RequestState)asyncResult.AsyncState).request == null) return;
+			HttpEventArgs e = new HttpEventArgs("ReadCallBack " + Err.Message + "\n");
+			StopDownload();
+			if (OnHttpError!=null) OnHttpError(this,e);
 		}
 	}
 

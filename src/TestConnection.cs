@@ -152,27 +152,42 @@ namespace SolvoRio.Online_Service.Webservice_Controller
 
         private void butTest_Click(object sender, EventArgs e)
         {
-            String msg="";
-            UpdateUI("Connection Test Started");
-            Thread.Sleep(1000);
-            UpdateUI("Establishing Connection...");
+            // The test runs on a thread of its own, so that the window stays live and shows each
+            // line as it comes; a click during a test starts the next one when that one has ended.
+            new Thread(delegate()
+            {
+                try
+                {
+                    lock (DORVORIO_Download)
+                    {
+                        String msg="";
+                        UpdateUI("Connection Test Started");
+                        Thread.Sleep(1000);
+                        UpdateUI("Establishing Connection...");
 
-            // The test fetches the "Country" table as XML without saving it. The result of that
-            // call alone decides the reported status.
-            if (DORVORIO_Download.GetTableCodeWithoutSave(ref DBDataset, "Country", "XML", "", ref msg))
-            {
-                UpdateUI("Connection Established.");
-                Thread.Sleep(1000);
-                UpdateUI("Connection to Host Status : OK");
-            }
-            else
-            {
-                UpdateUI("Connection Failed.");
-                Thread.Sleep(1000);
-                UpdateUI("Connection to Host Status : Failed");
-            }
-            Thread.Sleep(1000);
-            UpdateUI("Connection Test Ended");
+                        // The test fetches the "Country" table as XML without saving it. The result of that
+                        // call alone decides the reported status.
+                        if (DORVORIO_Download.GetTableCodeWithoutSave(ref DBDataset, "Country", "XML", "", ref msg))
+                        {
+                            UpdateUI("Connection Established.");
+                            Thread.Sleep(1000);
+                            UpdateUI("Connection to Host Status : OK");
+                        }
+                        else
+                        {
+                            UpdateUI("Connection Failed.");
+                            Thread.Sleep(1000);
+                            UpdateUI("Connection to Host Status : Failed");
+                        }
+                        Thread.Sleep(1000);
+                        UpdateUI("Connection Test Ended");
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The window was closed during the test: no line is left to show.
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private void butExit_Click(object sender, EventArgs e)

@@ -95,6 +95,8 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             Assert.Equal(new[] { "1", "4" }, Host.Column(dsRecord.Tables[0], "ISSUEID"));
             Assert.True(new Download().GetIssueHeader_Summary(ref dsRecord, "XML", ref errmsg, ""), errmsg);
             Assert.Equal(new[] { "1", "4" }, Host.Column(dsRecord.Tables["ISSUE_HEADER"], "ISSUEID"));
+            Assert.True(new Download().GetIssueHeader_Summary(ref dsRecord, "XML", ref errmsg, "Host"), errmsg);
+            Assert.Equal(new[] { "1", "3", "4" }, Host.Column(dsRecord.Tables["ISSUE_HEADER"], "ISSUEID"));
         }
 
         [Fact]
@@ -131,7 +133,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             Host.Sql("DELETE FROM KNOWLEDGEBASE_INFO; INSERT INTO KNOWLEDGEBASE_INFO VALUES" +
                 " ('KB1', 'Printer offline', 'Restart the Printer', '01', 'S1')," +
                 " ('KB2', 'Printer jam', 'Open the tray', '02', 'S2'), ('KB3', 'Login fails', 'Reset the password', '01', 'S2')");
-            foreach (string method in sSystemID == "All" ? Methods : new[] { "Dataset" })
+            foreach (string method in Methods)
             {
                 DataSet dsRecord = new DataSet();
                 string errmsg = "";
@@ -190,28 +192,26 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             {
                 DataSet dsRecord = new DataSet();
                 string errmsg = "";
-                // The XML calls take the host's news file as it is.
                 Assert.True(new Download().GetLatestNewsContent(ref dsRecord, method, ref errmsg), errmsg);
-                Assert.Equal(method == "Dataset" ? "N1 N3" : "N1 N2 N3", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
+                Assert.Equal("N1 N3", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
                 Assert.True(new Download().GetLatestNewsContent_Main(ref dsRecord, method, ref errmsg), errmsg);
-                Assert.Equal(method == "Dataset" ? "N1" : "N1 N2 N3", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
+                Assert.Equal("N1", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
                 Assert.True(new Download().GetPrivateLatestNewsContent(ref dsRecord, method, ref errmsg, "G1"), errmsg);
-                Assert.Equal(method == "Dataset" ? "N1 N2" : "N1 N2 N3", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
+                Assert.Equal("N1 N2", string.Join(" ", Host.Column(dsRecord.Tables["LATEST_NEWS"], "NEWS_ID")));
             }
         }
 
         [Fact]
         public void TableCode_WithoutSave()
         {
-            Host.Sql("DELETE FROM COUNTRY; INSERT INTO COUNTRY VALUES ('MY', 'Malaysia'), ('SG', 'Singapore');" +
-                "DELETE FROM ANNOUNCEMENT; INSERT INTO ANNOUNCEMENT VALUES ('A1', 'Ours', 'TEST', now() + interval '30 days', now())");
-            DataSet dsRecord = new DataSet();
-            string errmsg = "";
-            Assert.True(new Download().GetTableCodeWithoutSave(ref dsRecord, "Country", "XML", "WHERE COUNTRY_CODE = 'SG'", ref errmsg), errmsg);
-            Assert.Equal(new[] { "Singapore" }, Host.Column(dsRecord.Tables["COUNTRY"], "COUNTRY_NAME"));
-            // The Dataset call reads the announcements of this program's source.
-            Assert.True(new Download().GetTableCodeWithoutSave(ref dsRecord, "Country", "Dataset", "", ref errmsg), errmsg);
-            Assert.Equal(new[] { "A1" }, Host.Column(dsRecord.Tables["ANNOUNCEMENT"], "ANN_ID"));
+            Host.Sql("DELETE FROM COUNTRY; INSERT INTO COUNTRY VALUES ('MY', 'Malaysia'), ('SG', 'Singapore')");
+            foreach (string method in Methods)
+            {
+                DataSet dsRecord = new DataSet();
+                string errmsg = "";
+                Assert.True(new Download().GetTableCodeWithoutSave(ref dsRecord, "Country", method, "WHERE COUNTRY_CODE = 'SG'", ref errmsg), errmsg);
+                Assert.Equal(new[] { "Singapore" }, Host.Column(dsRecord.Tables["COUNTRY"], "COUNTRY_NAME"));
+            }
         }
 
         [Fact]
@@ -266,20 +266,20 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
             Assert.Equal("start KNOWLEDGEBASE_TYPE.xml", events.First());
             Assert.Equal(new[] { "percent 100", "done KNOWLEDGEBASE_TYPE.xml" }, events.Skip(events.Count - 2));
 
-            // The host's XML folder can't be reached: the error event, while the call waits on.
+            // The host's XML folder can't be reached: the error event, and the call fails with it.
             string xmlUrl = Para.GLEX_XMLURL;
             Para.GLEX_XMLURL = "http://127.0.0.1:9/XML";
             try
             {
                 Download failing = new Download();
-                ManualResetEvent error = new ManualResetEvent(false);
-                failing.OnHttpErroMessageEvent += message => error.Set();
-                Thread call = new Thread(() => failing.GetKnowledgeBase_Type(ref dsRecord, "XML", ref errmsg)) { IsBackground = true };
+                string error = null;
+                bool passed = true;
+                failing.OnHttpErroMessageEvent += message => error = message;
+                Thread call = new Thread(() => passed = failing.GetKnowledgeBase_Type(ref dsRecord, "XML", ref errmsg)) { IsBackground = true };
                 call.Start();
-                Assert.True(error.WaitOne(20000));
-                Assert.True(call.IsAlive);
-                failing.DownloadState = true;
-                Assert.True(call.Join(10000));
+                Assert.True(call.Join(20000));
+                Assert.False(passed);
+                Assert.Equal(error, errmsg);
             }
             finally
             {

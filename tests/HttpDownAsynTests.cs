@@ -77,6 +77,31 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
         }
 
         [Fact]
+        public void StopDownload_DuringARead_EndsTheDownloadQuietly()
+        {
+            File.WriteAllText("LARGE.XML", new string('x', 10000));
+            HttpDownAsyn http = new HttpDownAsyn();
+            http.URL = Para.GLEX_XMLURL + "/LARGE.XML";
+            http.DownloadPath = Path.GetTempPath();
+            int chunks = 0;
+            bool ended = false;
+            ManualResetEvent stopped = new ManualResetEvent(false);
+            http.OnReceiveData += (sender, e) =>
+            {
+                chunks++;
+                http.StopDownload();
+                stopped.Set();
+            };
+            http.OnHttpDone += (sender, e) => ended = true;
+            http.OnHttpError += (sender, e) => ended = true;
+            http.StartDownload();
+            Assert.True(stopped.WaitOne(10000));
+            Thread.Sleep(1000);
+            Assert.Equal(1, chunks);
+            Assert.False(ended);
+        }
+
+        [Fact]
         public void StartDownload_EndsAtTheTimeout_WhenNoResponseComes()
         {
             TcpListener silent = new TcpListener(IPAddress.Loopback, 0);

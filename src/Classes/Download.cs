@@ -170,10 +170,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                        
                         max_records = dsRecord.Tables[0].Rows.Count;
@@ -254,10 +266,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -358,10 +382,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -443,6 +479,11 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     {
                         SQLStatement = SQLStatement + " WHERE ACC_NO='" + EscapeSql(GlobalParameter.BranchID) + "'";                    
                     }
+                    else
+                    {
+                        SQLStatement += " WHERE (STATUS='NEW' OR STATUS='ATTENDED'" +
+                                        " OR STATUS='OPEN')";
+                    }
                     SQLStatement = SQLStatement  + " ORDER BY REPORTED_DATE DESC";
 
                     SQLStatement = SQLStatement + ";" + "SELECT * FROM " + Issue_Report_TableName.Response;
@@ -471,10 +512,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -540,10 +593,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         
                     }
@@ -645,12 +710,27 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             sFilter = sFilter + " AND KB_TYPE ='" + EscapeSql(sType) + "'";
                         }
+                        if(sSystemID != "All")
+                        {
+                            sFilter = sFilter + " AND SYSTEMID='" + EscapeSql(sSystemID) + "'";
+                        }
                     }
                     else
                     {
                         if(sType != "00")
                         {
                             sFilter = sFilter + " KB_TYPE ='" + EscapeSql(sType) + "'";
+                            if(sSystemID != "All")
+                            {
+                                sFilter = sFilter + " AND SYSTEMID='" + EscapeSql(sSystemID) + "'";
+                            }
+                        }
+                        else
+                        {
+                            if(sSystemID != "All")
+                            {
+                                sFilter = sFilter + " SYSTEMID='" + EscapeSql(sSystemID) + "'";
+                            }
                         }
                     }
                     SQLStatement = "SELECT * FROM " + KnowledgeBase_TableName.Main_Header;
@@ -678,10 +758,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -760,10 +852,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -842,10 +946,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -925,10 +1041,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -1015,10 +1143,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -1079,7 +1219,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     sDateExp =System.DateTime .Today.Month .ToString ()+"/"+ System.DateTime .Today.Day .ToString ()+"/"+System.DateTime .Today.Year .ToString ()+" 12:00:00 AM";
 
                     sFilter = " WHERE NEWS_EXPIRED > '" +sDateExp + "' ORDER by LAST_UPDATED DESC";
-                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " ";
+                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " " + sFilter;
 
                     lpass =websvr.GetSysDBDataInXML(SQLStatement, sTable, ref errmsg, sTable + ".XML");
                     if (!lpass)
@@ -1099,10 +1239,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -1162,7 +1314,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
                     sFilter = " WHERE NEWS_EXPIRED > '" + sDateExp + "' AND SOURCE = '"+EscapeSql(Application_Setting.Global.Para.Source)+"'" +
                         " ORDER by LAST_UPDATED DESC";
-                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " ";
+                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " " + sFilter;
 
                     lpass =websvr.GetSysDBDataInXML(SQLStatement, sTable, ref errmsg, sTable + ".XML");
                     if (!lpass)
@@ -1182,11 +1334,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -1243,8 +1406,8 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     
                     sDateExp =System.DateTime .Today.Month .ToString ()+"/"+ System.DateTime .Today.Day .ToString ()+"/"+System.DateTime .Today.Year .ToString ()+" 12:00:00 AM";
 
-                    sFilter = " WHERE ANN_EXPIRED > '" + sDateExp + "' ORDER by LAST_UPDATED DESC";
-                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " ";
+                    sFilter = " WHERE NEWS_GROUP = '" + EscapeSql(sGroup) + "' ORDER by LAST_UPDATED DESC";
+                    SQLStatement = "SELECT * FROM " + Latest_News_TableName.Main_Header + " " + sFilter;
 
                     lpass =websvr.GetSysDBDataInXML(SQLStatement, sTable, ref errmsg, sTable + ".XML");
                     if (!lpass)
@@ -1264,10 +1427,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             System.Threading.Thread.Sleep(1000);
 
-                        } while (DownloadState == false);
+                        } while (DownloadState == false && _errormsg == "");
+                        if (_errormsg != "")
+                        {
+                            errmsg = _errormsg;
+                            lpass = false;
+                            break;
+                        }
                         System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                        dsRecord.ReadXml(sr);
-                        sr.Close();
+                        try
+                        {
+                            dsRecord.ReadXml(sr);
+                        }
+                        finally
+                        {
+                            sr.Close();
+                        }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
                         y = 0;
@@ -1314,13 +1489,11 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         dX.Reset();
                         dS.Reset();
                         dsRecord.Reset();
-                        sTable = Announcement_TableName.Main_Header;
+                        sTable = Table;
 
                         ExpDate = System.DateTime.Today.Month.ToString() + "/" + System.DateTime.Today.Day.ToString() + "/" + System.DateTime.Today.Year.ToString() + " 12:00:00 AM";
 
-                        Filter = " WHERE ANN_EXPIRED > '" + ExpDate + "' AND SOURCE = '" + EscapeSql(Application_Setting.Global.Para.Source) + "'" +
-                            " ORDER by LAST_UPDATED DESC";
-                        SQLStatement = "SELECT * FROM " + Announcement_TableName.Main_Header + " " + Filter;
+                        SQLStatement = "SELECT * FROM " + Table + " " + Filter;
 
                         lpass = websvr.GetSysDBDataInDataset(ref dsRecord, SQLStatement, sTable, ref errmsg);
                         if (!lpass)
@@ -1358,10 +1531,22 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                             {
                                 System.Threading.Thread.Sleep(1000);
 
-                            } while (DownloadState == false);
+                            } while (DownloadState == false && _errormsg == "");
+                            if (_errormsg != "")
+                            {
+                                errmsg = _errormsg;
+                                lpass = false;
+                                break;
+                            }
                             System.IO.FileStream sr = new FileStream("XML\\" + sTable + ".xml", System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-                            dsRecord.ReadXml(sr);
-                            sr.Close();
+                            try
+                            {
+                                dsRecord.ReadXml(sr);
+                            }
+                            finally
+                            {
+                                sr.Close();
+                            }
                         }
                         break;
                 }
@@ -1393,6 +1578,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             http.DownloadPath = downDir + "\\" + DownloadDir + "\\";
             nTotal = 0;
             nContentLen = 0;
+            _errormsg = "";
             FireOnHttpFileStartDownloadEvent(filename);
             http.StartDownload();
 
@@ -1406,10 +1592,11 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             //add to nTotal
             nTotal += (long)e.ByteRecv;
-            double iii = ((double)nTotal) / ((double)nContentLen) * 100;
+            // Without a length from the server the share can't be known: 0 until done.
+            double iii = nContentLen > 0 ? ((double)nTotal) / ((double)nContentLen) * 100 : 0;
 
             int mypers = System.Convert.ToInt32(iii);
-            if (mypers > 100) { mypers = 100 - mypers; }
+            if (mypers > 100) { mypers = 100; }
             FireOnHttpReceiveFileEvent(((int)mypers));
         }
 

@@ -56,7 +56,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                             }
                         }                        
 
-                        string FileName = DateTime.Now.ToString("yyyyMMddHHss") + ".xml";
+                        string FileName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
                         DirectoryInfo XMLPath = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + @"XML\");
                         if (!System.IO.Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + @"XML\"))
                         {
@@ -66,11 +66,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         // column types along with the data.
                         dsRecord.WriteXml((XMLPath + FileName), System.Data.XmlWriteMode.WriteSchema);
 
-                        WebClient client = new WebClient();
-                        // The file must reach the server before the service call below, which
-                        // refers to it by name only. UploadFile blocks and throws on failure, so a
-                        // failed upload returns false with errmsg set.
-                        client.UploadFile(Application_Setting.Web_Service.Para.UPLOAD, "POST", (XMLPath + FileName));
+                        using (WebClient client = new WebClient())
+                        {
+                            // The file must reach the server before the service call below, which
+                            // refers to it by name only. UploadFile blocks and throws on failure, so a
+                            // failed upload returns false with errmsg set.
+                            client.UploadFile(Application_Setting.Web_Service.Para.UPLOAD, "POST", (XMLPath + FileName));
+                        }
 
                         if (websvr.SaveSysDBDatafromXMLFilter(FileName, ref errmsg, filter, sync))
                         {
