@@ -23,7 +23,8 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
                 "INSERT INTO CATEGORY VALUES ('C1', 'General');" +
                 "INSERT INTO MAIN_TOPIC VALUES ('T1', 'C1', 'C001', 'Ours', '12/01/2026'), ('T2', 'C1', 'C002', 'Theirs', '12/02/2026');" +
                 "INSERT INTO TOPIC_CONTENT VALUES ('X1', 'T1', 'C001', 'Hello', 'ANN', '12/01/2026', '12/01/2026'), ('X2', 'T2', 'C002', 'Hi', 'BOB', '12/02/2026', '12/02/2026')");
-            GlobalParameter.UserID = "C001";
+            // A logged-in user reads the topics of the client's online ID.
+            GlobalParameter.UserID = "U1";
             GlobalParameter.OnlineID = "C001";
             foreach (string method in Methods)
             {
@@ -35,13 +36,9 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Tests
                 Assert.Equal(new[] { "Hello      - by ANN at 01/12/2026" }, Host.Column(dsRecord.Tables["TOPIC_CONTENT"], "DISP_CONTENT"));
             }
 
-            // The host program's calls: the topics of the client's online ID, or of all clients
-            // when no user is logged in, and all clients for the host.
+            // The topics of all clients when no user is logged in, and all clients for the host.
             DataSet dsAll = new DataSet();
             string msg = "";
-            GlobalParameter.UserID = "U1";
-            Assert.True(new Download().GetForumContent(ref dsAll, "Dataset", ref msg), msg);
-            Assert.Equal(new[] { "T1" }, Host.Column(dsAll.Tables["MAIN_TOPIC"], "TOPIC_ID"));
             GlobalParameter.UserID = "";
             Assert.True(new Download().GetForumContent(ref dsAll, "Dataset", ref msg), msg);
             Assert.Equal(new[] { "X1", "X2" }, Host.Column(dsAll.Tables["TOPIC_CONTENT"], "CONTENT_ID"));

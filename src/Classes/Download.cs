@@ -138,7 +138,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
                     if (GlobalParameter.UserID.Trim().Length > 0)
                     {
-                        SQLStatement = SQLStatement+ " WHERE ACC_NO='"+EscapeSql(GlobalParameter.UserID)+"' ";
+                        SQLStatement = SQLStatement+ " WHERE ACC_NO='"+EscapeSql(GlobalParameter.OnlineID)+"' ";
                     }    
 
                     SQLStatement = SQLStatement + sFilter;
@@ -147,7 +147,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
                     if (GlobalParameter.UserID.Trim().Length > 0)
                     {
-                        SQLStatement = SQLStatement+ " WHERE ACC_NO='"+EscapeSql(GlobalParameter.UserID)+"' ";
+                        SQLStatement = SQLStatement+ " WHERE ACC_NO='"+EscapeSql(GlobalParameter.OnlineID)+"' ";
                     }  
                     SQLStatement = SQLStatement + sFilter;
 
