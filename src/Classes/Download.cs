@@ -1476,7 +1476,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             int max_records = 0;
             int y = 0;
             string sTable = "";
-            string ExpDate = "";
             DataSet dX = new DataSet();
             DataSet dS = new DataSet();
 
@@ -1490,8 +1489,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         dS.Reset();
                         dsRecord.Reset();
                         sTable = Table;
-
-                        ExpDate = System.DateTime.Today.Month.ToString() + "/" + System.DateTime.Today.Day.ToString() + "/" + System.DateTime.Today.Year.ToString() + " 12:00:00 AM";
 
                         SQLStatement = "SELECT * FROM " + Table + " " + Filter;
 
