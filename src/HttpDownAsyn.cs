@@ -76,7 +76,7 @@ public class HttpDownAsyn
 
 	#region 申明成员变量
 	internal string _httpUrl="";
-	internal string _downlaoddir=@"C:\";
+	internal string _downloaddir=@"C:\";
 	internal string _filename="";
 	internal string _fullfilename="";
 	internal int _startPos=0;
@@ -94,7 +94,7 @@ public class HttpDownAsyn
 	{
 		set
 		{
-			_downlaoddir  = value;
+			_downloaddir  = value;
 		}
 	}
 	public string FileName
@@ -165,7 +165,7 @@ public class HttpDownAsyn
 		// Example: directory @"C:\" and name "data.zip" give "C:\\data.zip.jdw", which the Replace
 		// below collapses to "C:\data.zip.jdw"; the first character is left out of it, so that a
 		// network path keeps its leading "\\". The ".jdw" suffix is always appended.
-		_fullfilename = _downlaoddir + @"\"+this._filename + ".jdw";
+		_fullfilename = _downloaddir + @"\"+this._filename + ".jdw";
 
 		_fullfilename = _fullfilename.Substring(0, 1) + _fullfilename.Substring(1).Replace(@"\\",@"\");
 	}
@@ -232,11 +232,9 @@ public class HttpDownAsyn
 
 			myRequestState = new RequestState();
 			myRequestState.request= webRequest; 
-			System.IO.FileMode md = FileMode.Create;
 			// FileMode.Create truncates any existing file. FileShare.None keeps it locked until
 			// ReadCallBack or StopDownload closes it.
-			myRequestState.file = new FileStream(_fullfilename, md, FileAccess.Write, FileShare.None);
-			int StartPosition = (int)myRequestState.file.Length;
+			myRequestState.file = new FileStream(_fullfilename, FileMode.Create, FileAccess.Write, FileShare.None);
 			
 			// Download waits for the file on the calling thread, a UI thread too. Mono's request
 			// posts its callbacks to that thread's synchronization context, so it starts without one.
@@ -299,7 +297,6 @@ public class HttpDownAsyn
 			state.response = (HttpWebResponse) 
 				request.EndGetResponse(asynchronousResult); 
 
-			int len = state.response.Headers.AllKeys.Length;
 			foreach (string key in state.response.Headers.AllKeys)
 			{
 				System.Console.WriteLine(key + " : " + state.response.Headers[key]);
@@ -341,7 +338,7 @@ public class HttpDownAsyn
 
 			state.streamResponse = streamResponse;
 
-			IAsyncResult ar = streamResponse.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state); 
+			streamResponse.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state); 
 		}
 		catch (WebException webEx) 
 		{
@@ -370,7 +367,7 @@ public class HttpDownAsyn
 				// The event is raised before the chunk is written to the file.
 				if (OnReceiveData!=null) OnReceiveData(this, e);
 				state.file.Write(state.BufferRead,0,read);
-				IAsyncResult ar = responseStream.BeginRead( 
+				responseStream.BeginRead( 
 					state.BufferRead, 0, BUFFER_SIZE, 
 					new AsyncCallback(ReadCallBack), state); 
 				return; 
