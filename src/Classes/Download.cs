@@ -1567,7 +1567,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             http.URL = downloadUrl + "/" + filename;
             http.OnHttpError += new CommonDelegate(this.OnHttpError);
             http.OnHttpDone += new CommonDelegate(this.OnHttpDone);
-            http.OnReceiveData += new CommonDelegate(this.OnReciveHttpData);
+            http.OnReceiveData += new CommonDelegate(this.OnReceiveHttpData);
             http.OnReceiveHttpResponse += new CommonDelegate(OnReceiveHttpResponse);
 
             if (!System.IO.Directory.Exists(downDir + DownloadDir)) System.IO.Directory.CreateDirectory(downDir + DownloadDir);
@@ -1585,16 +1585,16 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         #endregion
 
         #region Download Events
-        internal void OnReciveHttpData(object sender, HttpEventArgs e)
+        internal void OnReceiveHttpData(object sender, HttpEventArgs e)
         {
             //add to nTotal
             nTotal += (long)e.ByteRecv;
             // Without a length from the server the share can't be known: 0 until done.
-            double iii = nContentLen > 0 ? ((double)nTotal) / ((double)nContentLen) * 100 : 0;
+            double share = nContentLen > 0 ? (double)nTotal / nContentLen * 100 : 0;
 
-            int mypers = System.Convert.ToInt32(iii);
-            if (mypers > 100) { mypers = 100; }
-            FireOnHttpReceiveFileEvent(((int)mypers));
+            int percent = System.Convert.ToInt32(share);
+            if (percent > 100) { percent = 100; }
+            FireOnHttpReceiveFileEvent(percent);
         }
 
         public virtual void OnHttpDone(object sender, HttpEventArgs e)
@@ -1652,7 +1652,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
 
-        #region fire downland events
+        #region fire download events
         internal void FireOnHttpErrorEvent(string Message)
         {
             if (OnHttpErroMessageEvent != null) OnHttpErroMessageEvent(Message);
