@@ -79,17 +79,12 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
            
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             switch (Method)
             {
                 case "Dataset":                   
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Forum_TableName.Forum;
 
@@ -122,13 +117,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Forum_TableName.Forum;
                     
@@ -165,7 +157,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -189,7 +180,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
                        
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -203,18 +193,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
        {
         lpass = true;
         int max_records = 0;
-        int y = 0;
             string sTable="";
             string sFilter="";
            
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
     switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Forum_TableName.Forum;
 
@@ -232,12 +217,9 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Forum_TableName.Forum;
 
@@ -261,7 +243,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -284,7 +265,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -297,17 +277,12 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
             string XML_file_name = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
 
@@ -337,13 +312,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
                     
@@ -377,7 +349,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         StartXMLHttpDownload(sTable + ".xml", URLXML);
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -400,7 +371,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -415,18 +385,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
             string XML_file_name = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
 
@@ -462,13 +427,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
                     
@@ -507,7 +469,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         StartXMLHttpDownload(sTable + ".xml", URLXML);
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -530,7 +491,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -588,7 +548,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -623,18 +582,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
            
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.Main_Header;
 
@@ -689,13 +643,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.Main_Header;
                     
@@ -753,7 +704,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -776,7 +726,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -789,17 +738,12 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
            
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.KnowledgeBase_Key;
 
@@ -817,13 +761,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.KnowledgeBase_Key;
                     
@@ -847,7 +788,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -870,7 +810,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -883,17 +822,12 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
            
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.KnowledgeBase_Solution;
 
@@ -911,13 +845,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=KnowledgeBase_TableName.KnowledgeBase_Solution;
                     
@@ -941,7 +872,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -964,7 +894,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -977,12 +906,9 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
             string ExpDate = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
             GlobalParameter.OnlineID = GlobalParameter.OnlineID.Trim();
             UpdateIP_General.UpdateIP();
@@ -990,8 +916,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Announcement_TableName.Main_Header;
 
@@ -1008,13 +932,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Announcement_TableName.Main_Header;
                     
@@ -1036,7 +957,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1059,7 +979,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -1073,12 +992,9 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
             string ExpDate = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
             if (GlobalParameter.OnlineID.Trim() != "")
             {
@@ -1090,8 +1006,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Announcement_TableName.Main_Header;
 
@@ -1109,13 +1023,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Announcement_TableName.Main_Header;
                     
@@ -1138,7 +1049,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1161,7 +1071,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
             }
@@ -1174,18 +1083,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             string sDateExp="";
 
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
 
@@ -1206,13 +1110,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         {
                             max_records = dsRecord.Tables[0].Rows.Count;
                         }
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
                     
@@ -1234,7 +1135,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1257,7 +1157,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
 
                     }
                     break;
@@ -1271,18 +1170,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             string sDateExp="";
 
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
 
@@ -1300,13 +1194,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
                     
@@ -1329,7 +1220,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1352,7 +1242,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
 
                     }
                     break;
@@ -1366,18 +1255,13 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable="";
             string sFilter = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
             string sDateExp="";
 
             switch (Method)
             {
                 case "Dataset":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
 
@@ -1394,13 +1278,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     else
                     {
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
                     }
                     break;
 
                 case "XML":
-                    dX.Reset();
-                    dS.Reset();
                     dsRecord.Reset();
                     sTable=Latest_News_TableName.Main_Header;
                     
@@ -1422,7 +1303,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
 
 
                         //check the download state to release the flag
-                        int retry_i = 0;
                         do
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1445,7 +1325,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         }
 
                         max_records = dsRecord.Tables[0].Rows.Count;
-                        y = 0;
 
                     }
                     break;
@@ -1474,10 +1353,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         {
             lpass = true;
             int max_records = 0;
-            int y = 0;
             string sTable = "";
-            DataSet dX = new DataSet();
-            DataSet dS = new DataSet();
 
             
             try
@@ -1485,8 +1361,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                 switch (Method)
                 {
                     case "Dataset":
-                        dX.Reset();
-                        dS.Reset();
                         dsRecord.Reset();
                         sTable = Table;
 
@@ -1500,13 +1374,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         else
                         {
                             max_records = dsRecord.Tables[0].Rows.Count;
-                            y = 0;
                         }
                         break;
 
                     case "XML":
-                        dX.Reset();
-                        dS.Reset();
                         dsRecord.Reset();
                         sTable = Table;
 
