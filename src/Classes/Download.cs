@@ -194,7 +194,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
         lpass = true;
         int max_records = 0;
             string sTable="";
-            string sFilter="";
            
 
     switch (Method)
@@ -223,7 +222,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     dsRecord.Reset();
                     sTable=Forum_TableName.Forum;
 
-                    sFilter =" ORDER BY LAST_UPDATED DESC";
                     SQLStatement = "SELECT * FROM " + Forum_TableName.Category + " ORDER by CATID";
                     SQLStatement = SQLStatement + ";" + "SELECT * FROM " + Forum_TableName.Main_Topic;
 
@@ -278,7 +276,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             lpass = true;
             int max_records = 0;
             string sTable="";
-            string sFilter = "";
             string XML_file_name = "";
             switch (Method)
             {
@@ -286,7 +283,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
 
-                    sFilter =" ORDER BY LAST_UPDATED DESC";
                     SQLStatement = "SELECT * FROM " + Issue_Report_TableName.Main_Header;
 
                     if (GlobalParameter.UserID.Trim().Length > 0 && mode!="Host")
@@ -303,7 +299,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     }
                     
 
-                    XML_file_name = sTable+"_"+GlobalParameter.BranchID + ".XML";
                     lpass =websvr.GetSysDBDataInDataset(ref dsRecord, SQLStatement, Issue_Report_TableName.Main_Header , ref errmsg);
                     if (!lpass)
                     {
@@ -319,7 +314,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
                     
-                    sFilter =" ORDER BY LAST_UPDATED DESC";
                     SQLStatement = "SELECT * FROM " + Issue_Report_TableName.Main_Header;
 
                     if (GlobalParameter.UserID.Trim().Length > 0 && mode!="Host")
@@ -386,7 +380,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             lpass = true;
             int max_records = 0;
             string sTable="";
-            string sFilter = "";
             string XML_file_name = "";
 
             switch (Method)
@@ -395,7 +388,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
 
-                    sFilter =" ORDER BY LAST_UPDATED DESC";
                     SQLStatement = "SELECT * FROM " + Issue_Report_TableName.Main_Header;
 
                     if (GlobalParameter.UserID.Trim().Length > 0 && mode!="Host")
@@ -418,7 +410,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                         SQLStatement = SQLStatement + " WHERE ACC_NO='" + EscapeSql(GlobalParameter.BranchID) + "'";                    
                     }
                     
-                    XML_file_name = sTable+"_"+GlobalParameter.BranchID + ".XML";
                     lpass =websvr.GetSysDBDataInDataset(ref dsRecord, SQLStatement, Issue_Report_TableName.Main_Header , ref errmsg);
                     if (!lpass)
                     {
@@ -434,7 +425,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
                     dsRecord.Reset();
                     sTable=Issue_Report_TableName.Main_Header;
                     
-                    sFilter =" ORDER BY LAST_UPDATED DESC";
                     SQLStatement = "SELECT * FROM " + Issue_Report_TableName.Main_Header;
 
                     if (GlobalParameter.UserID.Trim().Length > 0 && mode!="Host")

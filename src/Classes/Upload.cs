@@ -185,7 +185,6 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             try
             {
 
-                string closedDate = DateTime.Now.Month.ToString() + "/" + DateTime.Now.Day.ToString() + "/" + DateTime.Now.Year.ToString();
                 lpass = websvr.UpdateDB(sqlString, ref errMsg, "");
 
                 
