@@ -20,7 +20,7 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
     {
       
         #region  Ws delegate declaration
-        public delegate void HttpReceiveFilePercentDelegate(int bytesReceive);
+        public delegate void HttpReceiveFilePercentDelegate(int percent);
 
         public delegate void HttpDownloadFileDoneDelegate(string Filename);
 
@@ -1530,10 +1530,10 @@ namespace SolvoRio.Online_Service.Webservice_Controller.Classes
             if (OnHttpFileStartDownloadEvent != null) OnHttpFileStartDownloadEvent(FileName);
             Console.WriteLine(FileName);
         }
-        internal void FireOnHttpReceiveFileEvent(int bytesReceive)
+        internal void FireOnHttpReceiveFileEvent(int percent)
         {
-            if (OnHttpReceiveFileEvent != null) OnHttpReceiveFileEvent(bytesReceive);
-            Console.WriteLine(bytesReceive.ToString());
+            if (OnHttpReceiveFileEvent != null) OnHttpReceiveFileEvent(percent);
+            Console.WriteLine(percent.ToString());
         }
 
 
